@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a session channel of contract T to the application server: valueA is the host name,
+    /// valueB the TCP port, and the endpoint is net.tcp://valueA:valueB/T.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            ObjectArraySerializerBehavior.Apply(factory.Endpoint);
+            Channel = factory.CreateChannel();
+        }
+    }
+
+    /// <summary>
+    /// Mono's WCF does not read [ServiceKnownType] on synchronous operations, so this hands the
+    /// contract's object[] known type to the serializer of every operation of an endpoint.
+    /// </summary>
+    public class ObjectArraySerializerBehavior : DataContractSerializerOperationBehavior
+    {
+        public ObjectArraySerializerBehavior(OperationDescription operation) : base(operation)
+        {
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return base.CreateSerializer(type, name, ns, new List<Type>(knownTypes) { typeof(object[]) });
+        }
+
+        public static void Apply(ServiceEndpoint endpoint)
+        {
+            foreach (OperationDescription operation in endpoint.Contract.Operations)
+            {
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new ObjectArraySerializerBehavior(operation));
+            }
+        }
+    }
+}
