@@ -131,21 +131,21 @@ namespace KNmCtrapBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] arrParams;
+            object[] arrParams = null;
 
-            // Anything other than DBNull is cast to object[], so a scalar here throws
-            // InvalidCastException, reported through the generic handler below.
-            if (!(Data is System.DBNull))
-            {
-                arrParams = (object[])Data;
-            }
-            else
-            {
-                arrParams = new Object[1];
-                arrParams[0] = "";
-            }
             try
             {
+                // Anything other than DBNull is cast to object[], so a scalar here throws
+                // InvalidCastException, reported through the generic handler below.
+                if (!(Data is System.DBNull))
+                {
+                    arrParams = (object[])Data;
+                }
+                else
+                {
+                    arrParams = new Object[1];
+                    arrParams[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, arrParams);
             }
             catch (System.ServiceModel.FaultException ex)
