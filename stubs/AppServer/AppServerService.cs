@@ -38,15 +38,11 @@ namespace AppServer
             return value.ToString();
         }
 
-        private static List<object[]> Provider(string name)
+        /// <summary>The provider's rows; one that no update has reached has none.</summary>
+        private static IEnumerable<object[]> Provider(string name)
         {
             List<object[]> rows;
-            if (!Rows.TryGetValue(name, out rows))
-            {
-                rows = new List<object[]>();
-                Rows[name] = rows;
-            }
-            return rows;
+            return Rows.TryGetValue(name, out rows) ? rows : Enumerable.Empty<object[]>();
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -54,7 +50,13 @@ namespace AppServer
             Log("AS_ApplyUpdates", ProviderName, Delta, MaxErrors);
             lock (Rows)
             {
-                Provider(ProviderName).AddRange(((object[])Delta).Cast<object[]>());
+                List<object[]> rows;
+                if (!Rows.TryGetValue(ProviderName, out rows))
+                {
+                    rows = new List<object[]>();
+                    Rows[ProviderName] = rows;
+                }
+                rows.AddRange(((object[])Delta).Cast<object[]>());
             }
             ErrorCount = 0;
             return null;
