@@ -58,11 +58,9 @@ namespace KNmCtrapBD
             }
             catch (System.TimeoutException ex)
             {
-                // Unlike most other calls, a timeout here also reconnects and retries once, which
-                // may resend a delta the service already received.
-                InicializaServer();
-                object aObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (aObj == null) { return System.DBNull.Value; } else { return aObj; }
+                // A timeout is not retried, since the service may already have applied the delta;
+                // the caller receives the inactivity message instead.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -292,18 +290,18 @@ namespace KNmCtrapBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Connection loss or timeout during login is returned as result 0 with the message
-                // in p_txtError rather than thrown; InicializaServer treats only 1 as failure, so
-                // such a re-login counts as success.
+                // Connection loss or timeout during login is returned as result 1, a failed login,
+                // with the message in p_txtError rather than thrown, so InicializaServer abandons
+                // its retry with that message.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -511,14 +509,8 @@ namespace KNmCtrapBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] p_alEntrada = (object[])pDataIN;
-                Object[] p_alSalida;
-
-                int aObj = com.EjecutarSQL(p_alEntrada, out p_alSalida, out pStError);
-                pDataOUT = p_alSalida;
-                return aObj;
+                // A timeout is not retried, since the server may already have run the SQL.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -212,12 +212,6 @@ namespace KNmCtrapBD.Tests
             object parameters = DBNull.Value;
             object rows = client.AS_GetRecords("Perdida", 0, out recsOut, 0, null, ref parameters, ref owner);
             Assert.Equal(new object[] { new object[] { 1, "uno" } }, rows);
-
-            LoseConnection();
-            object dataOut;
-            string error;
-            Assert.Equal(2, client.EjecutarSQL(new object[] { "select", 1 }, out dataOut, out error));
-            Assert.Equal(new object[] { "select", 1 }, dataOut);
         }
 
         [Fact]
@@ -235,6 +229,21 @@ namespace KNmCtrapBD.Tests
             object parameters = null;
             object owner = null;
             Assert.Throws<COMException>(() => client.AS_Execute("Perdida", "update", ref parameters, ref owner));
+
+            // Mono reports a lost connection as a TimeoutException: the writes report it, not repeat.
+            client.Set_Appserver("localhost", port.ToString());
+            Login();
+            LoseConnection();
+            int errorCount;
+            COMException applied = Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Perdida", new object[] { new object[] { 1 } }, 0, out errorCount, ref owner));
+            Assert.Equal("System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente", applied.Message);
+
+            client.Set_Appserver("localhost", port.ToString());
+            Login();
+            LoseConnection();
+            string error;
+            COMException executed = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "update" }, out dataOut, out error));
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", executed.Message);
         }
 
         [Fact]
@@ -244,7 +253,7 @@ namespace KNmCtrapBD.Tests
             LoseConnection();
             object data;
             string error;
-            Assert.Equal(0, Login("ana", out data, out error));
+            Assert.Equal(1, Login("ana", out data, out error));
             Assert.NotEmpty(error);
         }
 
