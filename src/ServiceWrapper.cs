@@ -7,17 +7,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel of contract T to the application server: valueA is the host name,
-    /// valueB the TCP port, and the endpoint is net.tcp://valueA:valueB/T.
+    /// Opens a session channel of contract T to the application server at net.tcp://host:port/T.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             ObjectArraySerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
