@@ -83,7 +83,7 @@ namespace KNmCtrapBD
             Object[] arrParams;
             // An array is passed through as it is; any other value, such as a single scalar, is
             // wrapped in a one-element array.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
