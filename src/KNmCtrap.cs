@@ -431,8 +431,7 @@ namespace KNmCtrapBD
             try
             {
                 object[] p_alEntrada = (object[])pDataIN;
-                int aObj = com.GenerarRMT(p_alEntrada);
-                return aObj;
+                return com.GenerarRMT(p_alEntrada);
             }
             catch (System.ServiceModel.FaultException ex)
             {
