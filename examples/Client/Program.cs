@@ -1,4 +1,4 @@
-// Does the COM client's part: creates KNmCtrap, connects, logs in and runs each job once.
+// Does the COM client's part: creates KNmCtrap, connects, logs in and calls each method once.
 // mono examples/Client/bin/Debug/net48/Client.exe HOST PORT USER PASSWORD
 using System;
 using System.Linq;
